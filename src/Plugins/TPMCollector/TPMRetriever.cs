@@ -35,7 +35,7 @@ public class TrustedPlatformModuleDataEx
     /// <summary>
     /// Gets or inits the data exchanged with collector
     /// </summary>
-    public TpmData Data { get; init; }
+    public TpmData Data { get; set; }
     
     /// <summary>
     ///     Gets or inits CollectionItem Id .
