@@ -14,7 +14,7 @@ namespace Torritix.TechHub.Plugins;
 /// <summary>
 ///     Collect the TPM information of the system.
 /// </summary>
-[DtpPluginAttribute("{13cdccfb-926a-41c9-a070-fbe197885442}", "TrustedPlatformModule Collector Plugin", "Collect the information of TrustedPlatformModule(TPM)")]
+[DtpPluginAttribute(Id, Name, Description)]
 public class TrustedPlatformModulePlugin : BaseCollectorPlugin
 {
     private const string Id = "{13cdccfb-926a-41c9-a070-fbe197885442}";
