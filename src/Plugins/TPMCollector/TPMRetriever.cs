@@ -84,7 +84,7 @@ public class TrustedPlatformModuleRetriever : DebugExProperty, ITrustedPlatformM
             return null;
         }
 
-        System.Management.ManagementObject managementObject = collection.Cast<System.Management.ManagementObject>().First();
+        System.Management.ManagementObject managementObject = collection.First();
 
         try
         {
