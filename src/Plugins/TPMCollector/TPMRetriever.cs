@@ -108,12 +108,12 @@ public class TrustedPlatformModuleRetriever : DebugExProperty, ITrustedPlatformM
                 }
 
                 
-                string manufVerInfo1 = managementObject.GetValueOrDefault<string>("ManufacturerVersionInfo", null);
-                if (!string.IsNullOrEmpty(manufVerInfo1))
+                string manufVerInfo = managementObject.GetValueOrDefault<string>("ManufacturerVersionInfo", null);
+                if (!string.IsNullOrEmpty(manufVerInfo))
                 {
-                    manufVerInfo1 = Regex.Replace(manufVerInfo1, @"[^\u0021-\u007E]+", string.Empty);
+                    manufVerInfo = Regex.Replace(manufVerInfo, @"[^\u0021-\u007E]+", string.Empty);
                 }
-                manufVerInfo1 = string.IsNullOrEmpty(manufVerInfo1) ? "Not Supported" : manufVerInfo1;
+                manufVerInfo = string.IsNullOrEmpty(manufVerInfo) ? "Not Supported" : manufVerInfo;
                 string specVersion = managementObject.GetValueOrDefault<string>("SpecVersion", null);
 
                 string[] specVersionArray = string.IsNullOrEmpty(specVersion) ? null : specVersion.Split(", ");
@@ -131,7 +131,7 @@ public class TrustedPlatformModuleRetriever : DebugExProperty, ITrustedPlatformM
                     Family = string.IsNullOrEmpty(specVersionArray?[0]) ? string.Empty : specVersionArray?[0],
                     Level = Convert.ToInt32(specVersionArray?[1]),
                     FirmwareVersion = managementObject.GetValueOrDefault<string>("ManufacturerVersion", null),
-                    ManufacturerVersionInfo = string.IsNullOrEmpty(manufVerInfo1) ? string.Empty : manufVerInfo1.Trim(),
+                    ManufacturerVersionInfo = string.IsNullOrEmpty(manufVerInfo) ? string.Empty : manufVerInfo.Trim(),
                     ManufacturerId = managementObject.GetValueOrDefault("ManufacturerId", (uint)0),
                     SpecificationRevision = string.IsNullOrEmpty(specVersionArray?[2]) ? string.Empty : specVersionArray?[2],
                     IsEnabledInitialValue = managementObject.GetValueOrDefault("IsActivated_InitialValue", false),
